@@ -10,11 +10,6 @@ namespace JustFireSimulator.Views
 {
     public partial class MainWindow : Window
     {
-        public MainWindow()
-        {
-            InitializeComponent();
-        }
-
         private static Control CreateYearRow()
         {
             var row = new StackPanel
