@@ -1,3 +1,4 @@
+using JustFireSimulator.Models;
 using JustFireSimulator.ViewModels;
 
 namespace JustFireSimulator.Tests;
@@ -19,5 +20,29 @@ public class MainWindowViewModelTests
         viewModel.Plan.FireAge = 90;
 
         Assert.Null(viewModel.Result.DepletionAge);
+    }
+
+    [Fact]
+    public void AssetNamesWithAllFollowTheAssetsAndKeepTheNamesRulesHold()
+    {
+        var viewModel = new MainWindowViewModel();
+        var names = viewModel.AssetNamesWithAll;
+        viewModel.AddAssetCommand.Execute(null);
+        viewModel.AddAssetCommand.Execute(null);
+        Assert.Equal(["", "現金"], names);
+
+        viewModel.Plan.Assets[0].Name = "株式";
+        viewModel.Plan.Assets[1].Name = "債券";
+        Assert.Equal(["", "現金", "株式", "債券"], names);
+
+        viewModel.Plan.Assets[0].Name = "外国株式";
+        Assert.Equal(["", "現金", "債券", "外国株式"], names);
+
+        viewModel.Plan.WithdrawalRules.Add(new WithdrawalRule { TargetAssetName = "債券" });
+        viewModel.RemoveAssetCommand.Execute(viewModel.Plan.Assets[1]);
+        Assert.Equal(["", "現金", "債券", "外国株式"], names);
+
+        viewModel.Plan = new FirePlan { Assets = { new AssetCategory { Name = "金" } } };
+        Assert.Equal(["", "現金", "金"], names);
     }
 }

@@ -331,9 +331,12 @@ public sealed class FireSimulationService
 
     private static void ApplyWithdrawal(AssetBalance target, double amount, AssetBalance cashBalance)
     {
-        target.Value -= amount;
+        // Taken from cash, the amount is already in cash: taking it out would lose it.
         if (!target.IsCash)
+        {
+            target.Value -= amount;
             cashBalance.Value += amount;
+        }
     }
 
     private double AssetsAtTarget(FirePlan source, int targetAge, double monthlyLivingCost, double initialAssetScale)

@@ -1,5 +1,7 @@
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using JustFireSimulator.Models;
 using JustFireSimulator.Services;
 
@@ -15,6 +17,12 @@ public sealed partial class MainWindowViewModel : ObservableObject
     [ObservableProperty]
     private SimulationResult _result = new();
 
+    // The types of life event that FireSimulationService knows.
+    public IReadOnlyList<string> EventTypes { get; } = ["支出", "収入", "生活費減額", "生活費増額"];
+
+    // A blank name targets all assets, 現金 the cash balance, then each asset by its name.
+    public ObservableCollection<string> AssetNamesWithAll { get; } = [];
+
     public MainWindowViewModel()
     {
         OnPlanChanged(null, Plan);
@@ -28,13 +36,70 @@ public sealed partial class MainWindowViewModel : ObservableObject
         }
 
         newValue.PropertyChanged += OnPlanPropertyChanged;
+        UpdateAssetNames();
         Recalculate();
     }
 
-    private void OnPlanPropertyChanged(object? sender, PropertyChangedEventArgs e) => Recalculate();
+    private void OnPlanPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(FirePlan.Assets))
+        {
+            UpdateAssetNames();
+        }
+
+        Recalculate();
+    }
 
     private void Recalculate()
     {
         Result = _simulationService.Simulate(Plan);
     }
+
+    // On asset changes only, by appends and removes, keeping the names that rules still hold: a rule's combo
+    // whose item goes away, or moves under an insert or under its own selection, writes back another name
+    // (a blank turns the rule onto all assets).
+    private void UpdateAssetNames()
+    {
+        string[] names =
+        [
+            string.Empty, "現金", .. Plan.Assets.Select(a => a.Name).Where(n => n.Length > 0),
+            .. Plan.WithdrawalRules.Select(r => r.TargetAssetName)
+        ];
+        for (var i = AssetNamesWithAll.Count - 1; i >= 0; i--)
+        {
+            if (!names.Contains(AssetNamesWithAll[i]))
+            {
+                AssetNamesWithAll.RemoveAt(i);
+            }
+        }
+
+        foreach (var name in names.Distinct().Except(AssetNamesWithAll).ToList())
+        {
+            AssetNamesWithAll.Add(name);
+        }
+    }
+
+    [RelayCommand]
+    private void AddAsset() => Plan.Assets.Add(new AssetCategory());
+
+    [RelayCommand]
+    private void RemoveAsset(AssetCategory asset) => Plan.Assets.Remove(asset);
+
+    [RelayCommand]
+    private void AddWithdrawalRule() => Plan.WithdrawalRules.Add(new WithdrawalRule());
+
+    [RelayCommand]
+    private void RemoveWithdrawalRule(WithdrawalRule rule) => Plan.WithdrawalRules.Remove(rule);
+
+    [RelayCommand]
+    private void AddLifeEvent() => Plan.LifeEvents.Add(new LifeEvent { Age = Plan.CurrentAge });
+
+    [RelayCommand]
+    private void RemoveLifeEvent(LifeEvent lifeEvent) => Plan.LifeEvents.Remove(lifeEvent);
+
+    [RelayCommand]
+    private void AddCrash() => Plan.Crashes.Add(new CrashScenario { Age = Plan.CurrentAge });
+
+    [RelayCommand]
+    private void RemoveCrash(CrashScenario crash) => Plan.Crashes.Remove(crash);
 }
