@@ -5,6 +5,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using JustFireSimulator.Controls;
 using JustFireSimulator.Models;
 using JustFireSimulator.ViewModels;
 using JustFireSimulator.Views;
@@ -88,5 +89,32 @@ public class MainWindowTests
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(["国内株式", "債券"], plan.WithdrawalRules.Select(r => r.TargetAssetName));
         Assert.Equal(["国内株式", "債券"], combos.Select(c => c.SelectedItem));
+    }
+
+    [AvaloniaFact]
+    public void TheYearlyTableAndTheChartsShowTheResultsYears()
+    {
+        var plan = new FirePlan { CurrentAge = 50, EndAge = 59 };
+        plan.Assets.Add(new AssetCategory { Name = "株式", Value = 1000 });
+        var (window, viewModel) = Open(plan);
+
+        ShowTab(window, "年次表");
+        var lists = window.GetVisualDescendants().OfType<ItemsControl>().ToList();
+        var rows = lists.Single(l => l.ItemsSource == viewModel.Result.Years);
+        Assert.Equal(10, rows.ItemsPanelRoot!.Children.Count);
+        var firstRow = rows.ItemsPanelRoot.Children[0].GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
+        Assert.Equal("50歳", firstRow[0]);
+        var tiles = lists.Single(l => l.ItemTemplate == MainWindow.LabelTileTemplate).GetVisualDescendants().OfType<TextBlock>();
+        Assert.Equal(["現金", "株式"], tiles.Select(t => t.Text));
+
+        ShowTab(window, "グラフ");
+        var metricCharts = window.GetVisualDescendants().OfType<MetricChart>().ToList();
+        Assert.Equal(["Assets", "Dividend"], metricCharts.Select(c => c.Mode));
+        Assert.All(metricCharts, c => Assert.Same(viewModel.Result.Years, c.Items));
+        var balanceChart = window.GetVisualDescendants().OfType<AssetBalanceChart>().Single();
+
+        plan.EndAge = 54;
+        Assert.Equal(5, balanceChart.Items!.Count);
+        Assert.Same(viewModel.Result.Years, balanceChart.Items);
     }
 }

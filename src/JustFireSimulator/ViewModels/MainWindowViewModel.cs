@@ -15,13 +15,21 @@ public sealed partial class MainWindowViewModel : ObservableObject
     private FirePlan _plan = new();
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(BalanceNames))]
     private SimulationResult _result = new();
+
+    [ObservableProperty]
+    private TargetAssetCalculation _targetResult = new();
 
     // The types of life event that FireSimulationService knows.
     public IReadOnlyList<string> EventTypes { get; } = ["支出", "収入", "生活費減額", "生活費増額"];
 
     // A blank name targets all assets, 現金 the cash balance, then each asset by its name.
     public ObservableCollection<string> AssetNamesWithAll { get; } = [];
+
+    // The balance columns of the yearly table, in the order the rows show them (現金 first).
+    public IReadOnlyList<string> BalanceNames =>
+        Result.Years.FirstOrDefault()?.AssetBalances.Select(b => b.AssetName).ToList() ?? [];
 
     public MainWindowViewModel()
     {
@@ -53,6 +61,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
     private void Recalculate()
     {
         Result = _simulationService.Simulate(Plan);
+        TargetResult = _simulationService.CalculateTargetAssetGoal(Plan);
     }
 
     // On asset changes only, by appends and removes, keeping the names that rules still hold: a rule's combo
