@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using JustFireSimulator.Models;
@@ -11,6 +13,8 @@ public sealed partial class MainWindowViewModel : ObservableObject
 {
     private readonly FireSimulationService _simulationService = new();
 
+    private readonly PlanStorageService _storageService = new();
+
     [ObservableProperty]
     private FirePlan _plan = new();
 
@@ -20,6 +24,14 @@ public sealed partial class MainWindowViewModel : ObservableObject
 
     [ObservableProperty]
     private TargetAssetCalculation _targetResult = new();
+
+    [ObservableProperty]
+    private string _snapshotName = string.Empty;
+
+    [ObservableProperty]
+    private string _statusMessage = string.Empty;
+
+    public ObservableCollection<PlanSnapshot> Snapshots { get; } = [];
 
     // The types of life event that FireSimulationService knows.
     public IReadOnlyList<string> EventTypes { get; } = ["支出", "収入", "生活費減額", "生活費増額"];
@@ -111,4 +123,56 @@ public sealed partial class MainWindowViewModel : ObservableObject
 
     [RelayCommand]
     private void RemoveCrash(CrashScenario crash) => Plan.Crashes.Remove(crash);
+
+    [RelayCommand]
+    private void SaveSnapshot()
+    {
+        var plan = _storageService.ClonePlan(Plan);
+        Snapshots.Add(new PlanSnapshot
+        {
+            Name = SnapshotName,
+            SavedAt = DateTime.Now,
+            Plan = plan,
+            Result = _simulationService.Simulate(plan)
+        });
+    }
+
+    [RelayCommand]
+    private void RestoreSnapshot(PlanSnapshot snapshot) => Plan = _storageService.ClonePlan(snapshot.Plan);
+
+    public Task SaveFileAsync(string filePath) => RunFileActionAsync(
+        () => _storageService.SaveArchiveAsync(new PlanArchive { CurrentPlan = Plan, Snapshots = [.. Snapshots] }, filePath),
+        $"保存しました: {filePath}");
+
+    public Task OpenFileAsync(string filePath) => RunFileActionAsync(async () =>
+    {
+        var archive = await _storageService.LoadArchiveAsync(filePath);
+        Plan = archive.CurrentPlan;
+        Snapshots.Clear();
+        foreach (var snapshot in archive.Snapshots)
+        {
+            // Result is not in the file.
+            snapshot.Result = _simulationService.Simulate(snapshot.Plan);
+            Snapshots.Add(snapshot);
+        }
+    }, $"開きました: {filePath}");
+
+    public Task ExportAsync(string filePath) =>
+        RunFileActionAsync(() => _storageService.SaveAsync(Plan, filePath), $"エクスポートしました: {filePath}");
+
+    public Task ImportAsync(string filePath) =>
+        RunFileActionAsync(async () => Plan = await _storageService.LoadAsync(filePath), $"インポートしました: {filePath}");
+
+    private async Task RunFileActionAsync(Func<Task> action, string doneMessage)
+    {
+        try
+        {
+            await action();
+            StatusMessage = doneMessage;
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException or InvalidDataException)
+        {
+            StatusMessage = $"失敗しました: {ex.Message}";
+        }
+    }
 }
