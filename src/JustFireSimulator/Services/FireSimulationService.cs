@@ -194,8 +194,8 @@ public sealed class FireSimulationService
                 if (targets.Count == 0)
                     continue;
 
-                var shortage = WithdrawFromTargets(amountRule.Amount, targets, cashBalance, false, target => GetAssetLowerLimit(target, rules));
-                withdrawalShortfall += amountRule.Amount - shortage;
+                var withdrawn = WithdrawFromTargets(amountRule.Amount, targets, cashBalance, false, target => GetAssetLowerLimit(target, rules));
+                withdrawalShortfall += amountRule.Amount - withdrawn;
             }
 
             foreach (var percentageRule in ruleGroup.Where(r => r.IsPercentage))
@@ -208,13 +208,13 @@ public sealed class FireSimulationService
                     var withdraw = Math.Min(
                         percentTarget.Value,
                         percentTarget.Value * Math.Clamp(percentageRule.Amount, 0, 1));
-                    var shortage = WithdrawFromTargets(
+                    var withdrawn = WithdrawFromTargets(
                         withdraw,
                         [percentTarget],
                         cashBalance,
                         false,
                         target => GetAssetLowerLimit(target, rules));
-                    withdrawalShortfall += withdraw - shortage;
+                    withdrawalShortfall += withdraw - withdrawn;
                 }
             }
 
@@ -228,13 +228,13 @@ public sealed class FireSimulationService
                         .SelectMany(rule => GetRuleTargets(rule, cashBalance, assets))
                         .Distinct()
                         .ToList();
-                var generalShortage = WithdrawFromTargets(
+                var generalWithdrawn = WithdrawFromTargets(
                     withdrawalShortfall,
                     generalTargets,
                     cashBalance,
                     false,
                     target => GetAssetLowerLimit(target, rules));
-                withdrawalShortfall -= generalShortage;
+                withdrawalShortfall -= generalWithdrawn;
             }
         }
 
@@ -243,13 +243,13 @@ public sealed class FireSimulationService
             var generalRuleTargets = withdrawableAssets
                 .Where(source => source.Value > GetAssetLowerLimit(source, rules))
                 .ToList();
-            var generalShortage = WithdrawFromTargets(
+            var generalWithdrawn = WithdrawFromTargets(
                 withdrawalShortfall,
                 generalRuleTargets,
                 cashBalance,
                 false,
                 target => GetAssetLowerLimit(target, rules));
-            withdrawalShortfall -= generalShortage;
+            withdrawalShortfall -= generalWithdrawn;
         }
 
         if (withdrawalShortfall > 0)
@@ -311,13 +311,13 @@ public sealed class FireSimulationService
             var withdrawn = 0.0;
             foreach (var candidate in candidates.ToList())
             {
-                var amount1 = Math.Min(candidate.Maximum, share);
-                if (amount1 > 0)
+                var portion = Math.Min(candidate.Maximum, share);
+                if (portion > 0)
                 {
-                    ApplyWithdrawal(candidate.Target, amount1, cashBalance);
-                    remaining -= amount1;
-                    withdrawn += amount1;
-                    candidate.Maximum -= amount1;
+                    ApplyWithdrawal(candidate.Target, portion, cashBalance);
+                    remaining -= portion;
+                    withdrawn += portion;
+                    candidate.Maximum -= portion;
                 }
             }
 
