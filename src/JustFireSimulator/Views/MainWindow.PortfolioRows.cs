@@ -60,7 +60,7 @@ namespace JustFireSimulator.Views
             Grid.SetColumn(removeButton, 5);
             var commandBinding = new Binding("DataContext.RemoveAssetCommand")
             {
-                ElementName = "RootWindow"
+                ElementName = RootWindowName
             };
             if (nameScope != null)
             {
